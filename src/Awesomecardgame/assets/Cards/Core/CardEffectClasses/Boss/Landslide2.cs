@@ -1,0 +1,48 @@
+using Awesomecardgame.assets.Cards.Core.Enums;
+using Godot;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses.Boss;
+
+[GlobalClass]
+public partial class Landslide2 : CardEffect
+{
+    [Export] private int DamageAmount = 4;
+
+    public override void Apply(EffectContext context)
+    {
+        CardData target = context.SourceCard;
+
+        Player player1  = context.Players[context.RNG.Next(0, context.Players.Count)];
+        Player player2  = context.Players[context.RNG.Next(0, context.Players.Count)];
+        if (context.GetOwnSequenceIndex(target) == context.SequenceCards.Count - 1)
+        {
+                
+        } else
+        {
+            CardData cardMoveBack = context.SequenceCards[context.RNG.Next(context.GetOwnSequenceIndex(target) + 1, context.SequenceCards.Count)];
+            context.SequenceCards.Remove(cardMoveBack);
+            context.SequenceCards.Insert(context.RNG.Next(0, context.GetOwnSequenceIndex(target)), cardMoveBack);
+            context.SetCardIntoSequence(context.GetOwnSequenceIndex(target)+1, cardMoveBack.ToDictionary(), false, false);
+            player1.Damage(DamageAmount);
+            player2.Damage(DamageAmount);
+        }
+        
+    }
+
+    public override void Modify(EffectModifyOperator effectModifyOperator, EffectModifyType type, int value)
+    {
+
+    }
+
+    public override void Destroy(EffectContext context)
+    {
+        
+    }
+
+    public override void ResetToDefault()
+    {
+       
+    }
+}

@@ -1,0 +1,29 @@
+using Awesomecardgame.assets.Cards.Core.Enums;
+using Godot;
+namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses.Boss;
+
+[GlobalClass] 
+public partial class ShockWave : CardEffect
+{
+
+    public override void Apply(EffectContext context)
+    {
+        
+    }
+
+    public override void Modify(EffectModifyOperator effectModifyOperator, EffectModifyType type, int value)
+    {
+        
+    }
+
+    public override void Destroy(EffectContext context)
+    {
+        
+    }
+
+    public override void ResetToDefault()
+    {
+        
+    }
+
+}

@@ -1,0 +1,24 @@
+using Godot;
+using Awesomecardgame.assets.Cards.Core.Enums;
+
+namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses;
+
+public partial class LifeSteal : CardEffect
+{
+	public override void Apply(EffectContext context)
+	{
+		// Empty
+	}
+
+	public override void Modify(EffectModifyOperator effectModifyOperator, EffectModifyType type, int value)
+	{
+		
+	}
+	
+	public override void Destroy(EffectContext context) {}
+
+	public override void ResetToDefault()
+	{
+		
+	}
+}

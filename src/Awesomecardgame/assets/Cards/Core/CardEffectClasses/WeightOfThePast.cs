@@ -1,0 +1,30 @@
+using Godot;
+using Awesomecardgame.assets.Cards.Core.Enums;
+
+namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses;
+
+public partial class WeightOfThePast : CardEffect {
+
+  [Export]
+  public int DamageAmount;
+
+  public override void Apply(EffectContext context) {
+    int Seqind = context.GetOwnSequenceIndex(context.SourceCard);
+    int ind = (Seqind >= 4) ? 4 : Seqind;
+    context.BossData.TakeDamage(ind * 2 + DamageAmount);
+  }
+
+  public override void Modify(EffectModifyOperator effectModifyOperator, EffectModifyType type, int value) {
+    if (type == EffectModifyType.DAMAGE){
+      DamageAmount = EffectModifyOperatorHandler.Handle(DamageAmount, effectModifyOperator, value);
+    }
+  }
+
+  public override void Destroy(EffectContext context) {
+
+  }
+
+  public override void ResetToDefault() {
+
+  }
+}
