@@ -1,4 +1,3 @@
-using Awesomecardgame.assets.Cards.Core.CardFactory;
 using Godot;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using Godot;
-using Awesomecardgame.assets.Cards.Core.CardFactory;
-using Awesomecardgame.assets.Cards.Core.Elements;
 using Awesomecardgame.assets.Cards.Core.Enums;
 
 namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses;

@@ -1,9 +1,6 @@
 using Godot;
-using Awesomecardgame.assets.Cards.Core.CardFactory;
-using Awesomecardgame.assets.Cards.Core.Elements;
 using Awesomecardgame.assets.Cards.Core.Enums;
 using Awesomecardgame.assets.Cards.Core;
-using Awesomecardgame.assets.Entities;
 
 namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses;
 

@@ -1,7 +1,6 @@
 using Awesomecardgame.assets.Cards.Core;
 using Awesomecardgame.assets.Cards.Core.Enums;
 using Godot;
-using CardEffect = Awesomecardgame.assets.Cards.Core.CardEffectClasses.CardEffect;
 
 namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses;
 

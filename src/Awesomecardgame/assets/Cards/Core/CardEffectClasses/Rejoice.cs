@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Awesomecardgame.assets.Cards.Core;
 using Awesomecardgame.assets.Cards.Core.Enums;
 using Godot;
-using CardEffect = Awesomecardgame.assets.Cards.Core.CardEffectClasses.CardEffect;
 
 namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses;
 

@@ -26,7 +26,7 @@ public partial class Breakthrough : CardEffect {
       var cardToMove = context.SequenceCards[sourceCardSeqIndex];
       context.SequenceCards.Remove(cardToMove);
       context.SequenceCards.Insert(newIndex, cardToMove);
-      context.SetCardIntoSequence(newIndex, cardToMove.ToDictionary(), force: false, autoShifting: false);
+      context.SetCardIntoSequence(newIndex, cardToMove.ToDictionary(), isInGraveyard: false, isInDeck: false);
       context.RemoveCardFromSequence(context.GetOwnSequenceIndex(sourceCard), cardToMove, false);
     }
   }

@@ -1,5 +1,4 @@
 using Godot;
-using Awesomecardgame.assets.CardEffectClasses.Effects;
 using Awesomecardgame.assets.Cards.Core.Enums;
 
 

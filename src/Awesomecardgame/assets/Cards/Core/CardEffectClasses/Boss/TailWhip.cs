@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Godot;
-using Awesomecardgame.assets.CardEffectClasses.Effects;
 using Awesomecardgame.assets.Cards.Core.Enums;
 
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Godot;
-using Awesomecardgame.assets.CardEffectClasses.Effects;
 using Awesomecardgame.assets.Cards.Core.Enums;
 
 
