@@ -10,9 +10,23 @@ public partial class GameAudioHandler : Node
 	private AudioStream musicStream;
 	private AudioStream uisfxStream;
 
-	[Export] private Dictionary<string, string> SFXFiles;
-	[Export] private Dictionary<string, string> MusicFiles;
-	[Export] private Dictionary<string, string> UISFXFiles;
+	[Export] private Dictionary<string, string> SFXFiles = new()
+	{
+		{"shuffle", "res://assets/Audio/SFX/shuffle.wav"},
+		{"drawcard", "res://assets/Audio/SFX/drawcard.wav"},
+		{"bosscardreveal", "res://assets/Audio/SFX/bosscardreveal.wav"},
+		{"flipcard", "res://assets/Audio/SFX/flipcard.wav"}
+	};
+	[Export] private Dictionary<string, string> MusicFiles = new()
+	{
+		{"victory", "res://assets/Audio/Music/victory.wav"},
+		{"defeat", "res://assets/Audio/Music/defeat.wav"}
+	};
+	[Export] private Dictionary<string, string> UISFXFiles = new()
+	{
+		{"buttonclick", "res://assets/Audio/UI/buttonclick.wav"},
+		{"error", "res://assets/Audio/UI/error.wav"}
+	};
 
 	// settings path
 	const string SavePath = "user://volume_settings.json";
