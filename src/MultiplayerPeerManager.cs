@@ -119,7 +119,7 @@ public partial class MultiplayerPeerManager : Node
                 continue;
             }
 
-            CallDeferred("RemovePlayerFromClients", id);
+            RpcId(peer, nameof(RemovePlayerFromClients), id);
         }
         
         EmitSignal(SignalName.PlayerUpdated, id);

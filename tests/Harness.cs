@@ -116,14 +116,14 @@ public sealed class Program : IDisposable
 		return Output;
 	}
 
-	// Types `tree` until its output holds the text.
-	public string TreeWith(string text, double seconds = 20)
+	// Types `tree` until its output holds the text (or, with present false, no longer holds it).
+	public string TreeWith(string text, bool present = true)
 	{
 		var clock = Stopwatch.StartNew();
 		string tree;
-		while (!(tree = Tree()).Contains(text))
+		while ((tree = Tree()).Contains(text) != present)
 		{
-			if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException($"no \"{text}\" in:\n{tree}");
+			if (clock.Elapsed.TotalSeconds > 20) throw new TimeoutException($"{(present ? "no" : "still")} \"{text}\" in:\n{tree}");
 			Thread.Sleep(100);
 		}
 		return tree;
@@ -131,11 +131,8 @@ public sealed class Program : IDisposable
 
 	public void Dispose()
 	{
-		if (!_process.HasExited)
-		{
-			Type("quit");
-			if (!_process.WaitForExit(5000)) _process.Kill();
-		}
-		_process.Dispose();
+		if (_process.HasExited) return;
+		Type("quit");
+		if (!_process.WaitForExit(5000)) _process.Kill();
 	}
 }

@@ -357,7 +357,7 @@ public partial class ENetMultiplayerPeer : MultiplayerPeer
 		public void Send(Action<BinaryWriter> write)
 		{
 			var body = new MemoryStream();
-			using (var writer = new BinaryWriter(body)) write(writer);
+			using (var writer = new BinaryWriter(body, System.Text.Encoding.UTF8, leaveOpen: true)) write(writer);
 			var frame = BitConverter.GetBytes((int)body.Length).Concat(body.ToArray()).ToArray();
 			try
 			{
