@@ -93,7 +93,6 @@ public partial class CardHandler : Control
 	{
 		_playerCardManager.ShowAllCards();
 		CardData.IsPlayed = true;
-		_playerCardManager.SendCardsToGraveyardExceptNetwork(GetPath());
 		_playerCardManager.Rpc(nameof(PlayerCardManager.SendCardsToGraveyardExceptNetwork), GetPath());
 	}
 	
@@ -181,6 +180,7 @@ public partial class CardHandler : Control
 		CardAnimationPlayer.Play("ShakeCard");
 	}
 	
+	[Rpc(mode: MultiplayerApi.RpcMode.AnyPeer, CallLocal = false)]
 	public void PopCard()
 	{
 		CardAnimationPlayer.Play("PopCard");

@@ -231,6 +231,7 @@ public partial class PlayerCardManager : Node
 
 		var hbox = GetNode<CardSequenceHBox>(hBoxPath);
         CardSequence = hbox.GetCardDataSequence();
+        foreach (var card in CardSequence) card.Player ??= GameManager.Players.Values.FirstOrDefault(p => p.CurrentPlayerState == PlayerState.State.IsMyTurn);
 
 	}
 

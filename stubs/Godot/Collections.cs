@@ -67,7 +67,7 @@ public sealed class Array<T> : IList<T>, ITypedCollection
 	public void Add(T item) => _array.Add(Variant.From(item));
 	public void Clear() => _array.Clear();
 	public bool Contains(T item) => _array.Contains(Variant.From(item));
-	public void CopyTo(T[] array, int arrayIndex) => this.ToList().CopyTo(array, arrayIndex);
+	public void CopyTo(T[] array, int arrayIndex) => _array.Select(v => v.As<T>()).ToArray().CopyTo(array, arrayIndex);
 	public IEnumerator<T> GetEnumerator() => _array.Select(v => v.As<T>()).GetEnumerator();
 	IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	public int IndexOf(T item) => _array.IndexOf(Variant.From(item));
@@ -135,7 +135,7 @@ public sealed class Dictionary<TKey, TValue> : IDictionary<TKey, TValue>, ITyped
 	public void Clear() => _dictionary.Clear();
 	public bool Contains(KeyValuePair<TKey, TValue> item) => TryGetValue(item.Key, out var value) && Equals(value, item.Value);
 	public bool ContainsKey(TKey key) => _dictionary.ContainsKey(Variant.From(key));
-	public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) => this.ToList().CopyTo(array, arrayIndex);
+	public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) => this.AsEnumerable().ToArray().CopyTo(array, arrayIndex);
 	public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _dictionary.Select(e => KeyValuePair.Create(e.Key.As<TKey>(), e.Value.As<TValue>())).GetEnumerator();
 	IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	public bool Remove(TKey key) => _dictionary.Remove(Variant.From(key));

@@ -8,8 +8,8 @@
 //   mouse press|move|release <x> <y>   the left mouse button at a position, for _Input
 //   wait <seconds>              lets the game run
 //   quit
-// A node is named by its path (from the current scene, or from /root) or by its name when that is
-// unique; a name with spaces goes in double quotes.
+// A node is named by its path (from the current scene, or from /root), by its name when that is
+// unique, or as <node>#<n> for the n-th child of a node; a name with spaces goes in double quotes.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -73,6 +73,8 @@ internal static class Commands
 
 	private static T Find<T>(App app, string name) where T : Node
 	{
+		var child = Regex.Match(name, "^(.+)#(\\d+)$");
+		if (child.Success) return Find<Node>(app, child.Groups[1].Value).GetChild<T>(int.Parse(child.Groups[2].Value));
 		var scene = app.Tree.CurrentScene;
 		var nodes = name.Contains('/')
 			? new[] { name.StartsWith('/') ? app.Tree.Root.GetNodeOrNull(name) : scene?.GetNodeOrNull(name) }.Where(n => n != null).ToList()
