@@ -110,16 +110,16 @@ public partial class EffectContext : Resource
 		switch (element)
 		{
 			case "Air":
-				gameManager.AddToAirPool(amount);
+				ElementPool[ElementType.AIR.ToString()] += amount;
 				break;
 			case "Fire":
-				gameManager.AddToFirePool(amount);
+				ElementPool[ElementType.FIRE.ToString()] += amount;
 				break;
 			case "Earth":
-				gameManager.AddToEarthPool(amount);
+				ElementPool[ElementType.EARTH.ToString()] += amount;
 				break;
 			case "Water":
-				gameManager.AddToWaterPool(amount);
+				ElementPool[ElementType.WATER.ToString()] += amount;
 				break;
 			default:
 				GD.PrintErr("[EffectContext] Unknown element type: " + element);

@@ -406,6 +406,10 @@ public partial class PlayerCardManager : Node
 
             }
 
+            // An effect that emptied the pool leaves no keys; those pools are written back as 0
+            foreach (var element in new[] { ElementType.AIR, ElementType.FIRE, ElementType.EARTH, ElementType.WATER })
+                context.ElementPool.TryAdd(element.ToString(), 0);
+
             foreach (var entry in context.ElementPool)
             {
                 GD.Print("[PCM] This is current " + entry.Key + " pool: " + entry.Value);

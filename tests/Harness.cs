@@ -21,6 +21,29 @@ public sealed class Game : IDisposable
 		App = App.Start(Root);
 	}
 
+	// Hosts a lobby alone and readies up: the Game scene with this one player.
+	public static Game Solo()
+	{
+		var game = new Game();
+		game.Run("press lobbyButton", "press hostButton", "press readyButton");
+		game.Until(() => (string)game.Scene?.Name == "Game");
+		return game;
+	}
+
+	// Puts the cards (file names of card data) into the sequence as the draft does, and resolves it.
+	public void Resolve(params string[] cards)
+	{
+		var sequence = CardSequenceHBox.Instance;
+		foreach (var card in cards)
+		{
+			string folder = File.Exists($"{Root}/assets/Cards/PlayerCardResources/{card}.tres") ? "PlayerCardResources" : "BossCardResources";
+			sequence.SetCardInSequence(GD.Load<CardData>($"res://assets/Cards/{folder}/{card}.tres").ToDictionary(), sequence.GetChildCount(), false, false);
+		}
+		Get<PlayerCardManager>("/root/Game/PlayerCardManager").SetCardsInSequenceFromHBox(sequence.GetPath());
+		var resolving = GameManager.Instance.ResolveCardsInSequence();
+		Until(() => resolving.IsCompleted);
+	}
+
 	public App App { get; }
 	public string UserData { get; }
 	public string Output => _output.ToString();
@@ -117,13 +140,17 @@ public sealed class Program : IDisposable
 	}
 
 	// Types `tree` until its output holds the text (or, with present false, no longer holds it).
-	public string TreeWith(string text, bool present = true)
+	public string TreeWith(string text, bool present = true) => TreeWhere($"{(present ? "no" : "still")} \"{text}\"", tree => tree.Contains(text) == present);
+
+	public string TreeMatching(string pattern) => TreeWhere($"no match of {pattern}", tree => System.Text.RegularExpressions.Regex.IsMatch(tree, pattern));
+
+	private string TreeWhere(string failure, Func<string, bool> condition)
 	{
 		var clock = Stopwatch.StartNew();
 		string tree;
-		while ((tree = Tree()).Contains(text) != present)
+		while (!condition(tree = Tree()))
 		{
-			if (clock.Elapsed.TotalSeconds > 20) throw new TimeoutException($"{(present ? "no" : "still")} \"{text}\" in:\n{tree}");
+			if (clock.Elapsed.TotalSeconds > 20) throw new TimeoutException($"{failure} in:\n{tree}");
 			Thread.Sleep(100);
 		}
 		return tree;

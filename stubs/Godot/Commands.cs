@@ -73,8 +73,12 @@ internal static class Commands
 
 	private static T Find<T>(App app, string name) where T : Node
 	{
-		var child = Regex.Match(name, "^(.+)#(\\d+)$");
-		if (child.Success) return Find<Node>(app, child.Groups[1].Value).GetChild<T>(int.Parse(child.Groups[2].Value));
+		var child = Regex.Match(name, "^([^#]+)#(\\d+)/?(.*)$");
+		if (child.Success)
+		{
+			var node = Find<Node>(app, child.Groups[1].Value).GetChild<Node>(int.Parse(child.Groups[2].Value));
+			return (child.Groups[3].Length > 0 ? node?.GetNodeOrNull(child.Groups[3].Value) : node) as T ?? throw new ArgumentException($"no {typeof(T).Name} {name}");
+		}
 		var scene = app.Tree.CurrentScene;
 		var nodes = name.Contains('/')
 			? new[] { name.StartsWith('/') ? app.Tree.Root.GetNodeOrNull(name) : scene?.GetNodeOrNull(name) }.Where(n => n != null).ToList()

@@ -26,7 +26,6 @@ namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses.Boss
               // to the targetedPlayer
                 CardData cardAfter = context.SequenceCards[context.GetOwnSequenceIndex(sourceCard) + 1];
                 cardAfter.Effects[0].Destroy(context);
-                context.SequenceCards.Remove(cardAfter);
                 context.RemoveCardFromSequence(context.GetOwnSequenceIndex(sourceCard) + 1, cardAfter, true);
 
                 targetedPlayer.Damage(DamageAmount);
