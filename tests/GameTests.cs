@@ -5,7 +5,16 @@ public class GameTests
 {
 	private static PlayerCardManager Cards(Game game) => game.Get<PlayerCardManager>("/root/Game/PlayerCardManager");
 
-	private static CardHandler[] Children(Node node) => node.GetChildren().OfType<CardHandler>().ToArray();
+	private static CardHandler[] Children(Node node) => node.GetChildren().OfType<CardHandler>().Where(c => !c.IsQueuedForDeletion()).ToArray();
+
+	// The server's deal of a hand and a boss card, chosen so that resolving them leaves the sequence
+	// and the piles alone.
+	private static void DealPlainCards(Game game)
+	{
+		Cards(game).SyncCards(new() { Game.Card("RockThrow").ToDictionary(), Game.Card("TwinBolt").ToDictionary(), Game.Card("OpeningBlow").ToDictionary() });
+		game.Get<BossCardManager>("/root/Game/BossCardManager").ShowCard(Game.Card("SwingingCleave"));
+		game.App.Step();
+	}
 
 	[Fact]
 	public void PassButtonRunsEveryPhaseAndTheTurnWrapsToTheNextDraft()
@@ -53,12 +62,13 @@ public class GameTests
 		using var game = Game.Solo();
 		game.Run("press TurnPassButton");
 		var cards = Cards(game);
-		var hand = Children(cards.CardsContainer);
-		Assert.Equal(3, hand.Length);
+		Assert.Equal(3, Children(cards.CardsContainer).Length);
 		Assert.Equal("Falcon's Turn", game.Get<Label>("/root/Game/TurnManager/currentTurnLabel").Text);
 
+		DealPlainCards(game);
+		var hand = Children(cards.CardsContainer);
 		game.Run("drag CardsContainer#1 CardSequenceHBox");
-		Assert.True(hand[1].CardData.IsPlayed);
+		Assert.Equal(new[] { hand[1].CardData }, cards.CardSequence.Where(c => c.CardType == CardType.PLAYER));
 		Assert.Same(GameManager.Instance.Players[1], hand[1].CardData.Player);
 		Assert.Equal(new[] { hand[0].CardData.CardName, hand[2].CardData.CardName }, Children(cards.GraveyardNode).Select(c => c.CardData.CardName));
 		Assert.Equal(2, cards.Graveyard.Count);
@@ -74,6 +84,8 @@ public class GameTests
 		var bossCard = Children(game.Get<Node>("/root/Game/PlayerCardManager/BossCardPanel/BossCardZone")).Single().CardData;
 		Assert.Equal((CardType.BOSS, 1), (bossCard.CardType, bossCard.BossStage));
 
+		DealPlainCards(game);
+		bossCard = Children(game.Get<Node>("/root/Game/PlayerCardManager/BossCardPanel/BossCardZone")).Single().CardData;
 		game.Run("drag CardsContainer#0 CardSequenceHBox");
 		Assert.Contains(bossCard, Cards(game).CardSequence);
 		Assert.Contains(Children(Cards(game).CardSequenceHBox), c => c.Name == "BossSeq_" + bossCard.CardName);
@@ -103,6 +115,7 @@ public class GameTests
 	{
 		using var game = Game.Solo();
 		game.Run("press TurnPassButton");
+		DealPlainCards(game);
 		var played = Children(Cards(game).CardsContainer)[0].CardData.CardName;
 		game.Run("drag CardsContainer#0 CardSequenceHBox");
 		game.Until(() => Children(Cards(game).CardsContainer).Length == 3);

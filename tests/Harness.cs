@@ -30,15 +30,19 @@ public sealed class Game : IDisposable
 		return game;
 	}
 
+	// A player or boss card's data by its file name.
+	public static CardData Card(string name)
+	{
+		string folder = File.Exists($"{Root}/assets/Cards/PlayerCardResources/{name}.tres") ? "PlayerCardResources" : "BossCardResources";
+		return GD.Load<CardData>($"res://assets/Cards/{folder}/{name}.tres");
+	}
+
 	// Puts the cards (file names of card data) into the sequence as the draft does, and resolves it.
 	public void Resolve(params string[] cards)
 	{
 		var sequence = CardSequenceHBox.Instance;
 		foreach (var card in cards)
-		{
-			string folder = File.Exists($"{Root}/assets/Cards/PlayerCardResources/{card}.tres") ? "PlayerCardResources" : "BossCardResources";
-			sequence.SetCardInSequence(GD.Load<CardData>($"res://assets/Cards/{folder}/{card}.tres").ToDictionary(), sequence.GetChildCount(), false, false);
-		}
+			sequence.SetCardInSequence(Card(card).ToDictionary(), sequence.GetChildCount(), false, false);
 		Get<PlayerCardManager>("/root/Game/PlayerCardManager").SetCardsInSequenceFromHBox(sequence.GetPath());
 		var resolving = GameManager.Instance.ResolveCardsInSequence();
 		Until(() => resolving.IsCompleted);

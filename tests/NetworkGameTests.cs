@@ -12,7 +12,9 @@ public class NetworkGameTests
 		using var client = new Program();
 		host.Type("press lobbyButton", "press hostButton");
 		host.TreeWith("Hosting Lobby");
-		client.Type("press lobbyButton", "type addressInput 127.0.0.1", "press joinButton", "press readyButton");
+		client.Type("press lobbyButton", "type addressInput 127.0.0.1", "press joinButton");
+		client.TreeWith("Falcon");
+		client.Type("press readyButton");
 		host.TreeWith("Nova  [Ready]");
 		host.Type("press readyButton");
 
