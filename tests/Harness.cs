@@ -37,13 +37,24 @@ public sealed class Game : IDisposable
 		return GD.Load<CardData>($"res://assets/Cards/{folder}/{name}.tres");
 	}
 
-	// Puts the cards (file names of card data) into the sequence as the draft does, and resolves it.
-	public void Resolve(params string[] cards)
+	// Resolves a sequence made of these cards (file names of card data) as the game does: the
+	// player cards dropped by this player, then each boss card shown and inserted at its place.
+	public void Resolve(params string[] names)
 	{
 		var sequence = CardSequenceHBox.Instance;
-		foreach (var card in cards)
-			sequence.SetCardInSequence(Card(card).ToDictionary(), sequence.GetChildCount(), false, false);
+		foreach (var card in names.Select(Card).Where(c => c.CardType == CardType.PLAYER))
+			sequence.SetCardInSequence(card.ToDictionary(), sequence.GetChildCount(), false, false);
+		var me = GameManager.Instance.Players[1];
+		me.CurrentPlayerState = PlayerState.State.IsMyTurn;
 		Get<PlayerCardManager>("/root/Game/PlayerCardManager").SetCardsInSequenceFromHBox(sequence.GetPath());
+		me.CurrentPlayerState = PlayerState.State.IsWaiting;
+		var bossCards = Get<BossCardManager>("/root/Game/BossCardManager");
+		for (int i = 0; i < names.Length; i++)
+		{
+			if (Card(names[i]).CardType != CardType.BOSS) continue;
+			bossCards.ShowCard(Card(names[i]));
+			bossCards.InsertCardIntoSequence(i);
+		}
 		var resolving = GameManager.Instance.ResolveCardsInSequence();
 		Until(() => resolving.IsCompleted);
 	}
