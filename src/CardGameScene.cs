@@ -21,7 +21,7 @@ public partial class CardGameScene : Node
 		int number = rng.Next(1000, 9999);
 		
 		// RPC to all peers
-		Rpc(nameof(SyncNumber), number);
+		SyncNumber(number);
 		Rpc(nameof(SyncNumber), number);
 	}
 

@@ -167,7 +167,7 @@ public partial class PlayerCardManager : Node
 
 	public void HideOtherCards(NodePath draggedCardPath)
 	{
-		var draggedCard = GetNodeOrNull<CardHandler>(draggedCardPath);
+		var draggedCard = GetNodeOrNull<Control>(draggedCardPath);
 		if (draggedCard != null)
 		{
 			// Hide all cards except the dragged card

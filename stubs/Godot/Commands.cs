@@ -6,6 +6,7 @@
 //   hover <node>                the mouse enters a control (and leaves the one hovered before)
 //   drag <card> <target> [x]    drags a control onto a drop target, dropped at x (default: the end)
 //   mouse press|move|release <x> <y>   the left mouse button at a position, for _Input
+//   add <class> [parent]        adds a node of a script class and the nodes it exports
 //   wait <seconds>              lets the game run
 //   quit
 // A node is named by its path (from the current scene, or from /root), by its name when that is
@@ -57,6 +58,9 @@ internal static class Commands
 				case "wait":
 					app.Wait(double.Parse(words[1], CultureInfo.InvariantCulture));
 					break;
+				case "add":
+					Add(words[1], words.Length > 2 ? Find<Node>(app, words[2]) : app.Tree.CurrentScene);
+					break;
 				case "quit":
 					app.QuitRequested = true;
 					break;
@@ -65,7 +69,7 @@ internal static class Commands
 					break;
 			}
 		}
-		catch (Exception e) when (e is IndexOutOfRangeException or FormatException or ArgumentException)
+		catch (Exception e) when (e is IndexOutOfRangeException or FormatException or ArgumentException or InvalidOperationException)
 		{
 			Console.WriteLine($"! {line}: {e.Message}");
 		}
@@ -85,6 +89,22 @@ internal static class Commands
 			: app.Tree.Root.Descendants().Where(n => n.Name == name && !n.IsQueuedForDeletion()).ToList();
 		if (nodes.Count != 1) throw new ArgumentException(nodes.Count == 0 ? $"no node {name}" : $"{nodes.Count} nodes are named {name}; give a path");
 		return nodes[0] as T ?? throw new ArgumentException($"{name} is not a {typeof(T).Name}");
+	}
+
+	// Makes a node of a script class as Godot's editor would: each node it exports is made as its
+	// child named after the export; then it enters the tree under the parent.
+	private static void Add(string className, Node parent)
+	{
+		var node = (Node)Activator.CreateInstance(App.FindClass(className));
+		node.Name = className;
+		foreach (var member in Reflect.StoredMembers(node.GetType()).Where(m => typeof(Node).IsAssignableFrom(Reflect.MemberType(m))))
+		{
+			var child = (Node)Activator.CreateInstance(Reflect.MemberType(member));
+			child.Name = member.Name;
+			node.AddChild(child);
+			Reflect.SetValue(member, node, child);
+		}
+		parent.AddChild(node);
 	}
 
 	// A press and a move on the control starts its drag; the target then takes the drop if it can.
