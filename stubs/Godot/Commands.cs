@@ -9,6 +9,7 @@
 //   add <class> [parent]        adds a node of a script class and the nodes it exports
 //   wait <seconds>              lets the game run
 //   quit
+// Like Godot's input, press, hover and drag reach no node that a pause stops.
 // A node is named by its path (from the current scene, or from /root), by its name when that is
 // unique, or as <node>#<n> for the n-th child of a node; a name with spaces goes in double quotes.
 using System;
@@ -45,6 +46,7 @@ internal static class Commands
 					break;
 				case "hover":
 					var control = Find<Control>(app, words[1]);
+					if (!control.CanProcess()) break;
 					if (GodotObject.IsInstanceValid(_hovered)) _hovered.EmitSignal("mouse_exited");
 					_hovered = control;
 					control.EmitSignal("mouse_entered");
@@ -110,6 +112,7 @@ internal static class Commands
 	// A press and a move on the control starts its drag; the target then takes the drop if it can.
 	private static void Drag(App app, Control card, Control target, float x)
 	{
+		if (!card.CanProcess()) return;
 		var viewport = app.Tree.Root;
 		viewport.Drag = null;
 		card._GuiInput(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = true });
