@@ -25,6 +25,8 @@ public class NetworkGameTests
 		Assert.Contains("PlayerNameLabel \"Falcon\"\n", clientTree);
 		Assert.Contains("PlayerNameLabel \"Nova\" font_color=(1, 1, 0, 1)", clientTree);
 
+		// The client's SpawnPlayer sends each player's data to the host too: it must land before the turn starts.
+		Thread.Sleep(300);
 		host.Type("press TurnPassButton");
 		clientTree = client.TreeWith("GameStateLabel \"Player Draft\"");
 		Assert.Contains("BossCardZone\n        Boss_", clientTree);

@@ -84,6 +84,9 @@ public class ScriptTests
 		host.Until(() => lobby.Values.Any(p => (bool)p["ready"]));
 		host.Run("press readyButton");
 		host.Until(() => client.Tree().Contains("PlayerNameLabel \"Falcon\""));
+		// The client's SpawnPlayer sends each player's data to the host too: it must land before the turn starts.
+		var landed = DateTime.Now.AddSeconds(0.3);
+		host.Until(() => DateTime.Now > landed);
 		host.Run("press TurnPassButton");
 		host.Until(() => client.Tree().Contains("CardsContainer\n        Card_"));
 

@@ -9,7 +9,7 @@ using Godot.StandIn;
 
 namespace Godot;
 
-public enum Error { Ok, Failed, CantCreate, CantConnect, AlreadyInUse, Unconfigured, Unauthorized, InvalidParameter, FileNotFound, DoesNotExist }
+public enum Error { Ok, CantCreate, Unconfigured, InvalidParameter }
 
 public enum PropertyHint { None, MultilineText }
 

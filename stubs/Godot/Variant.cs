@@ -92,14 +92,9 @@ public readonly struct Variant : IEquatable<Variant>
 	public static implicit operator Variant(Collections.Array from) => From(from);
 
 	public static explicit operator int(Variant from) => from.As<int>();
-	public static explicit operator long(Variant from) => from.As<long>();
-	public static explicit operator bool(Variant from) => from.As<bool>();
-	public static explicit operator double(Variant from) => from.As<double>();
 	public static explicit operator float(Variant from) => from.As<float>();
 	public static explicit operator string(Variant from) => from.As<string>();
 	public static explicit operator GodotObject(Variant from) => from.As<GodotObject>();
-	public static explicit operator Collections.Dictionary(Variant from) => from.As<Collections.Dictionary>();
-	public static explicit operator Collections.Array(Variant from) => from.As<Collections.Array>();
 
 	public bool Equals(Variant other) => VariantType == other.VariantType && Equals(_value, other._value);
 	public override bool Equals(object obj) => obj is Variant v && Equals(v);
