@@ -7,14 +7,16 @@ using Godot;
 
 public static class Layouts
 {
-	public static void Register()
+	public static PackedScene[] Register()
 	{
-		Pack("res://scenes/MainMenu.tscn", MainMenu());
-		Pack("res://scenes/Options.tscn", Options());
-		Pack("res://scenes/Lobby.tscn", Lobby());
 		var cardTemplate = Pack("res://assets/Cards/CardTemplateScene/CardTemplate.tscn", CardTemplate());
 		var playerScene = Pack("res://scenes/Player.tscn", Player());
-		Pack("res://scenes/Game.tscn", Game(cardTemplate, playerScene));
+		return new[]
+		{
+			Pack("res://scenes/MainMenu.tscn", MainMenu()), Pack("res://scenes/Options.tscn", Options()),
+			Pack("res://scenes/Lobby.tscn", Lobby()), cardTemplate, playerScene,
+			Pack("res://scenes/Game.tscn", Game(cardTemplate, playerScene)),
+		};
 	}
 
 	private static PackedScene Pack(string path, Node root)

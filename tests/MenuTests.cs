@@ -12,6 +12,11 @@ public class MenuTests
 		Assert.NotNull(game.Get<SceneManager>("/root/SceneManager"));
 		Assert.NotNull(game.Get<GameAudioHandler>("/root/GameAudioHandler"));
 		Assert.NotNull(game.Get<MultiplayerPeerManager>("/root/MultiplayerPeerManager"));
+		// The cache holds no reference: the registered scenes must stay after a collection.
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+		game.Run("press optionsButton", "press backButton", "press lobbyButton");
+		Assert.Equal("Lobby", (string)game.Scene.Name);
 	}
 
 	[Theory]

@@ -15,7 +15,7 @@ public sealed class App
 {
 	public static App Current { get; private set; }
 
-	internal readonly Dictionary<string, Resource> Resources = new();
+	internal readonly Dictionary<string, WeakReference<Resource>> Resources = new();
 	internal readonly MainLoopContext Context = new();
 	private readonly List<Action> _deferred = new();
 	private readonly List<Node> _deleteQueue = new();
@@ -38,8 +38,9 @@ public sealed class App
 		Directory.CreateDirectory(UserDir);
 	}
 
-	// Starts the project in a folder as `godot --path <dir>` would: autoloads in their order, then
-	// the main scene.
+	// Starts the project in a folder as `godot --path <dir>` would: the autoloads are made and added
+	// in their order, the main scene is loaded and added, and only then does the root enter the tree
+	// (_Ready of the autoloads first, then of the main scene). Without its main scene it quits.
 	public static App Start(string projectDir)
 	{
 		var app = new App(projectDir);
@@ -48,7 +49,6 @@ public sealed class App
 		app.InContext(() =>
 		{
 			app.Tree = new SceneTree();
-			app.Tree.Root.EnterAsRoot(app.Tree);
 			string autoloads = Regex.Match(settings, @"\[autoload\]([^\[]*)").Groups[1].Value;
 			foreach (Match autoload in Regex.Matches(autoloads, "^(\\w+)=\"\\*(.+)\"", RegexOptions.Multiline))
 			{
@@ -57,7 +57,16 @@ public sealed class App
 				app.Tree.Root.AddChild(node);
 			}
 			string mainScene = Regex.Match(settings, "run/main_scene=\"(.*)\"").Groups[1].Value;
-			app.Tree.ChangeSceneToFile(mainScene);
+			var scene = ResourceLoader.Load<PackedScene>(mainScene)?.Instantiate();
+			if (scene == null)
+			{
+				GD.PrintErr($"Failed loading scene: {mainScene}.");
+				app.QuitRequested = true;
+				return;
+			}
+			app.Tree.CurrentScene = scene;
+			app.Tree.Root.AddChild(scene);
+			app.Tree.Root.EnterAsRoot(app.Tree);
 			app.EndFrame();
 		});
 		return app;

@@ -261,7 +261,7 @@ public partial class Node : GodotObject
 		_tree = null;
 	}
 
-	// Adds the main scene and the autoloads under the root when the program starts.
+	// The root enters the tree with the autoloads and the main scene when the program starts.
 	internal void EnterAsRoot(SceneTree tree)
 	{
 		Enter(tree);

@@ -1,6 +1,7 @@
 // Stand-in for Godot's resources and their loading: Resource with its path and Duplicate, the
-// loader's cache by path (res:// is the project folder, user:// Godot's data folder for it),
-// .tres text resources, .png as Texture2D, .wav as AudioStream, and PackedScene.
+// loader's cache by path, holding no reference as Godot's (res:// is the project folder, user://
+// Godot's data folder for it), .tres text resources, .png as Texture2D, .wav as AudioStream, and
+// PackedScene.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +30,7 @@ public partial class Resource : GodotObject
 	public void TakeOverPath(string path)
 	{
 		ResourcePath = path;
-		App.Current.Resources[path] = this;
+		App.Current.Resources[path] = new(this);
 	}
 }
 
@@ -84,14 +85,14 @@ public static class ResourceLoader
 	{
 		var app = App.Current;
 		if (!path.Contains("://")) path = "res://" + path;
-		if (app.Resources.TryGetValue(path, out var cached)) return cached;
+		if (app.Resources.TryGetValue(path, out var cached) && cached.TryGetTarget(out var resource)) return resource;
 		string file = app.Globalize(path);
 		if (!File.Exists(file))
 		{
 			GD.PrintErr($"Resource file not found: {path}.");
 			return null;
 		}
-		Resource resource = Path.GetExtension(path) switch
+		resource = Path.GetExtension(path) switch
 		{
 			".tres" => TextResource.Parse(File.ReadAllText(file)),
 			".png" => new Texture2D(),
