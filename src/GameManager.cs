@@ -52,6 +52,7 @@ public partial class GameManager : Node
         {
             _deck = new Deck();
             AddChild(_deck);
+            GetNode<PlayerCardManager>("../PlayerCardManager").Deck = _deck;
             _deck.Shuffle();
             _availableNames = _availableNames.OrderBy(x => GD.Randi()).ToList();
             

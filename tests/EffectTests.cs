@@ -58,8 +58,16 @@ public class EffectTests
 	[Fact]
 	public void FutureSightPutsTheLastCardOfTheDeckAfterIt()
 	{
-		Assert.Equal("boss 100 player 30 pools 1 0 0 1 | Future Sight, Life Steal",
-			Play("FutureSight", game => game.Get<Deck>("/root/Game/Deck").Cards.Add(Game.Card("LifeSteal"))));
+		// The deck GameManager draws from, with its Life Steal put last.
+		Deck deck = null;
+		Assert.Equal("boss 100 player 30 pools 1 0 0 1 | Future Sight, Life Steal", Play("FutureSight", _ =>
+		{
+			deck = GameManager.Instance.GetChildren().OfType<Deck>().Single();
+			var lifeSteal = deck.Cards.Single(c => c.CardName == "Life Steal");
+			deck.Cards.Remove(lifeSteal);
+			deck.Cards.Add(lifeSteal);
+		}));
+		Assert.DoesNotContain(deck.Cards, c => c.CardName == "Life Steal");
 		Assert.Equal(new[] { "Future Sight", "Life Steal" }, CardSequenceHBox.Instance.GetChildren().Select(c => (string)c.Name));
 	}
 
