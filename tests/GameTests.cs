@@ -60,8 +60,12 @@ public class GameTests
 	public void TheCurrentPlayerDragsOneCardAndTheOtherTwoGoToTheGraveyardOnce()
 	{
 		using var game = Game.Solo();
-		game.Run("press TurnPassButton");
 		var cards = Cards(game);
+		// See All Cards, off before the first turn, hides the hand; a hidden card takes no drag.
+		game.Run("press AllSeeCardsButton", "press AllSeeCardsButton", "press TurnPassButton");
+		Assert.Contains("is hidden", game.Run("drag CardsContainer#0 CardSequenceHBox"));
+		Assert.Empty(cards.CardSequenceHBox.GetChildren());
+		game.Run("press AllSeeCardsButton", "press AllSeeCardsButton");
 		Assert.Equal(3, Children(cards.CardsContainer).Length);
 		Assert.Equal("Falcon's Turn", game.Get<Label>("/root/Game/TurnManager/currentTurnLabel").Text);
 
@@ -74,6 +78,20 @@ public class GameTests
 		Assert.Equal(2, cards.Graveyard.Count);
 		Assert.Empty(Children(cards.CardsContainer));
 		Assert.NotEqual(GameState.GameStates.PlayerDraft, TurnManager.Instance._currentState);
+	}
+
+	[Fact]
+	public void ACardDroppedBetweenTwoCardsOfTheSequenceLandsBetweenThem()
+	{
+		using var game = Game.Solo();
+		GameManager.Instance.Players[1].CurrentPlayerState = PlayerState.State.IsMyTurn;
+		// Cards are 150 wide: the first two drops sit at 0 and 150, and x 160 lies between their middles.
+		foreach (var (card, x) in new[] { ("RockThrow", ""), ("TwinBolt", ""), ("OpeningBlow", " 160") })
+		{
+			Cards(game).SyncCards(new() { Game.Card(card).ToDictionary() });
+			game.Run("drag CardsContainer#0 CardSequenceHBox" + x);
+		}
+		Assert.Equal(new[] { "Rock Throw", "Opening Blow", "Twin Bolt" }, Children(Cards(game).CardSequenceHBox).Select(c => c.CardData.CardName));
 	}
 
 	[Fact]

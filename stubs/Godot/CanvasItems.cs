@@ -1,6 +1,7 @@
 // Stand-in for Godot's 2D and GUI nodes: CanvasItem, Node2D, Control and the controls the game
 // builds on. Nothing is drawn; each keeps the state the game sets and reads (text, value,
-// visibility, position), and box containers place their children side by side.
+// visibility, position), and box containers place their children side by side at the end of the
+// frame.
 using System;
 using System.Linq;
 using Godot.StandIn;
@@ -117,15 +118,29 @@ public partial class Container : Control
 
 public partial class BoxContainer : Container
 {
-	// Lays the children out in a row from the left, each as wide as its Size.
-	internal override void ChildrenChanged()
+	private bool _sortQueued;
+
+	internal override void ChildrenChanged() => QueueSort();
+
+	internal override void EnteredTree() => QueueSort();
+
+	// As Godot does it, a change queues the sort and it runs at the end of the frame: the children
+	// are laid out in a row from the left, each as wide as its Size.
+	private void QueueSort()
 	{
-		float x = 0;
-		foreach (var child in Children.OfType<Control>())
+		if (!IsInsideTree() || _sortQueued) return;
+		_sortQueued = true;
+		App.Current.Defer(() =>
 		{
-			child.Position = new Vector2(x, 0);
-			x += child.Size.X;
-		}
+			_sortQueued = false;
+			if (!IsInsideTree()) return;
+			float x = 0;
+			foreach (var child in Children.OfType<Control>())
+			{
+				child.Position = new Vector2(x, 0);
+				x += child.Size.X;
+			}
+		});
 	}
 }
 

@@ -1,6 +1,6 @@
 // The stand-in's window, mouse and keyboard: typed commands, one a line, run between frames.
 //   tree                        the current scene's visible nodes, with texts, values and states
-//   press <node>                clicks a button (a disabled or hidden one does nothing)
+//   press <node>                clicks a button (a disabled one does nothing)
 //   type <node> <text>          types into a line edit
 //   slide <node> <value>        moves a slider
 //   hover <node>                the mouse enters a control (and leaves the one hovered before)
@@ -9,7 +9,8 @@
 //   add <class> [parent]        adds a node of a script class and the nodes it exports
 //   wait <seconds>              lets the game run
 //   quit
-// Like Godot's input, press, hover and drag reach no node that a pause stops.
+// Like Godot's mouse, press, hover and drag reach no control that is hidden (they say so) or that a
+// pause stops.
 // A node is named by its path (from the current scene, or from /root), by its name when that is
 // unique, or as <node>#<n> for the n-th child of a node; a name with spaces goes in double quotes.
 using System;
@@ -36,7 +37,7 @@ internal static class Commands
 					Console.Write(Describe(app.Tree.CurrentScene));
 					break;
 				case "press":
-					if (Find<BaseButton>(app, words[1]) is { } button && button.IsVisibleInTree() && button.CanProcess()) button.Click();
+					if (Find<BaseButton>(app, words[1]) is { } button && Reaches(button)) button.Click();
 					break;
 				case "type":
 					Find<LineEdit>(app, words[1]).Text = string.Join(' ', words.Skip(2));
@@ -46,7 +47,7 @@ internal static class Commands
 					break;
 				case "hover":
 					var control = Find<Control>(app, words[1]);
-					if (!control.CanProcess()) break;
+					if (!Reaches(control)) break;
 					if (GodotObject.IsInstanceValid(_hovered)) _hovered.EmitSignal("mouse_exited");
 					_hovered = control;
 					control.EmitSignal("mouse_entered");
@@ -109,10 +110,16 @@ internal static class Commands
 		parent.AddChild(node);
 	}
 
+	private static bool Reaches(Control control)
+	{
+		if (!control.IsVisibleInTree()) Console.WriteLine($"! {control.Name} is hidden");
+		return control.IsVisibleInTree() && control.CanProcess();
+	}
+
 	// A press and a move on the control starts its drag; the target then takes the drop if it can.
 	private static void Drag(App app, Control card, Control target, float x)
 	{
-		if (!card.CanProcess()) return;
+		if (!Reaches(card) || !Reaches(target)) return;
 		var viewport = app.Tree.Root;
 		viewport.Drag = null;
 		card._GuiInput(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = true });

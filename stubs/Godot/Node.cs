@@ -231,6 +231,10 @@ public partial class Node : GodotObject
 	{
 	}
 
+	internal virtual void EnteredTree()
+	{
+	}
+
 	// Godot renames a node whose name a sibling already has.
 	private void MakeNameUnique(Node child)
 	{
@@ -242,6 +246,7 @@ public partial class Node : GodotObject
 	private void Enter(SceneTree tree)
 	{
 		_tree = tree;
+		EnteredTree();
 		tree.EmitSignal("node_added", this);
 		foreach (var child in _children.ToList()) child.Enter(tree);
 	}
