@@ -226,6 +226,7 @@ public void PlaceBossCardInSequence()
 			if (cardToRemove != null)
 			{
 				GD.Print($"Removing card '{cardName}' from sequence.");
+				RemoveChild(cardToRemove); // Out of the sequence at once, so later indices and names in this frame skip it
 				cardToRemove.QueueFree(); // Schedule for deletion
 				if (moveToGraveyard)
 				{

@@ -42,7 +42,7 @@ public class EffectTests
 	[InlineData("TwinGrace", "boss 100 player 42 pools 0 0 0 1 | Twin Grace")]
 	[InlineData("LifeSteal LifeSteal PhoenixFeather", "boss 100 player 30 pools 0 1 0 2 | Life Steal, Life Steal, Phoenix Feather")]
 	[InlineData("LifeSteal LifeSteal LifeSteal PhoenixFeather", "boss 100 player 55 pools 0 1 0 3 | Life Steal, Life Steal, Life Steal, Phoenix Feather")]
-	[InlineData("LifeSteal LifeSteal LifeSteal LifeSteal PhilosophersStone", "boss 100 player 12 pools 0 0 0 0 | Life Steal, Life Steal, Life Steal, Life Steal, Philosophers Stone")]
+	[InlineData("LifeSteal LifeSteal LifeSteal LifeSteal PhilosophersStone", "boss 100 player 30 pools 0 0 0 0 | Life Steal, Life Steal, Life Steal, Life Steal, Philosophers Stone")]
 	[InlineData("Fireball SelfSacrifice", "boss 90 player 35 pools 0 1 0 0 | Fireball")]
 	[InlineData("LifeSteal", "boss 100 player 30 pools 0 0 0 1 | Life Steal")]
 	public void Healing(string cards, string result) => Assert.Equal(result, Play(cards));
@@ -81,13 +81,26 @@ public class EffectTests
 		Assert.Equal(new[] { "Time Machine", "Life Steal" }, CardSequenceHBox.Instance.GetChildren().Select(c => (string)c.Name));
 	}
 
-	[Fact]
-	public void SleightOfHandMovesACardFromBeforeItToAfterIt() =>
-		Assert.Equal("boss 95 player 30 pools 1 0 1 1 | Sleight Of Hand, Life Steal, Rock Throw", Play("LifeSteal SleightOfHand RockThrow"));
+	[Theory]
+	[InlineData("LifeSteal SleightOfHand RockThrow", "boss 95 player 30 pools 1 0 1 1 | Sleight Of Hand, Life Steal, Rock Throw")]
+	[InlineData("SleightOfHand RockThrow RockThrow RockThrow RockThrow", "boss 80 player 30 pools 1 0 4 0 | Sleight Of Hand, Rock Throw, Rock Throw, Rock Throw, Rock Throw")]
+	public void SleightOfHandMovesACardFromBeforeItToAfterIt(string cards, string result) => Assert.Equal(result, Play(cards));
+
+	// The sequence shown holds the cards that resolved, in their order; Breakthrough's place is random.
+	[Theory]
+	[InlineData("Breakthrough LifeSteal LifeSteal", "Breakthrough, Life Steal, Life Steal")]
+	[InlineData("LifeSteal Landslide2 RockThrow", "Rock Throw, Life Steal, Landslide II")]
+	[InlineData("DestructiveForce2 RockThrow TwinBolt OpeningBlow", "Destructive Force II, Opening Blow")]
+	public void CardsThatMoveOrDestroyCardsShowTheSequenceThatResolved(string cards, string sequence)
+	{
+		string resolved = Play(cards).Split(" | ")[1];
+		var shown = CardSequenceHBox.Instance.GetChildren().OfType<CardHandler>().Where(c => !c.IsQueuedForDeletion()).Select(c => c.CardData.CardName);
+		Assert.Equal(resolved, string.Join(", ", shown));
+		Assert.Equal(sequence.Split(", ").Order(), resolved.Split(", ").Order());
+	}
 
 	[Theory]
 	[InlineData("AfterYou", "boss 100 player 20 pools 0 0 0 0 | After You")]
-	[InlineData("Breakthrough LifeSteal LifeSteal", "boss 100 player 27 pools 0 0 0 1 | Life Steal, Life Steal")]
 	[InlineData("CollateralBlast", "boss 100 player 20 pools 0 0 0 0 | Collateral Blast")]
 	[InlineData("CrushingWeight", "boss 100 player 12 pools 0 0 0 0 | Crushing Weight")]
 	[InlineData("DestructiveForce RockThrow TwinBolt", "boss 96 player 26 pools 1 0 0 0 | Destructive Force, Twin Bolt")]
@@ -105,7 +118,7 @@ public class EffectTests
 	[InlineData("SoulLeech", "boss 100 player 30 pools 0 0 0 0 | Soul Leech")]
 	[InlineData("SwingingCleave", "boss 100 player 27 pools 0 0 0 0 | Swinging Cleave")]
 	[InlineData("SwingingCleave2", "boss 100 player 25 pools 0 0 0 0 | Swinging Cleave II")]
-	[InlineData("RockThrow TailWhip TwinBolt", "boss 95 player 30 pools 0 0 1 0 | Tail Whip")]
+	[InlineData("RockThrow TailWhip TwinBolt", "boss 95 player 23 pools 0 0 1 0 | Tail Whip")]
 	[InlineData("TwinStrike", "boss 100 player 23 pools 0 0 0 0 | Twin Strike")]
 	[InlineData("LifeSteal LifeSteal VengefulBlow", "boss 100 player 28 pools 0 0 0 2 | Life Steal, Life Steal, Vengeful Blow")]
 	public void BossCardsOnThePlayers(string cards, string result) => Assert.Equal(result, Play(cards));
@@ -114,19 +127,22 @@ public class EffectTests
 	public void UncontrollableRageHitsWithAShareOfTheBossRage() =>
 		Assert.Equal("boss 100 player 27 pools 0 0 0 0 | Uncontrollable Rage", Play("UncontrollableRage", _ => GameManager.Instance.Boss.HandleRiskDecision(20)));
 
-	[Fact]
-	public void TwinStrikeIIHitsTwoPlayers()
+	// With a second player, dead at 0 health.
+	[Theory]
+	[InlineData("TwinStrike2", 30, "boss 100 player 24 pools 0 0 0 0 | Twin Strike II | 24 IsWaiting")]
+	[InlineData("TwinGrace TwinGrace TwinGrace TwinGrace", 30, "boss 100 player 54 pools 0 0 0 4 | Twin Grace, Twin Grace, Twin Grace, Twin Grace | 54 IsWaiting")]
+	[InlineData("LifeSteal LifeSteal LifeSteal LifeSteal PhilosophersStone", 0, "boss 100 player 30 pools 0 0 0 0 | Life Steal, Life Steal, Life Steal, Life Steal, Philosophers Stone | 12 IsWaiting")]
+	public void CardsForTwoPlayers(string cards, int health, string result)
 	{
 		Player second = null;
-		string result = Play("TwinStrike2", _ =>
+		string played = Play(cards, _ =>
 		{
 			second = GameManager.Instance.PlayerScene.Instantiate<Player>();
-			second.PlayerStateResource = new PlayerState();
-			second.Health = 30;
+			second.PlayerStateResource = new PlayerState { CurrentState = health > 0 ? PlayerState.State.IsWaiting : PlayerState.State.Dead };
+			second.Health = health;
 			GameManager.Instance.AddChild(second);
 			GameManager.Instance.Players[2] = second;
 		});
-		Assert.Equal("boss 100 player 24 pools 0 0 0 0 | Twin Strike II", result);
-		Assert.Equal(24, second.Health);
+		Assert.Equal(result, $"{played} | {second.Health} {second.CurrentPlayerState}");
 	}
 }

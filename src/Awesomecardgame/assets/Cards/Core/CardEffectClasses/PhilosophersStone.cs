@@ -28,11 +28,13 @@ public partial class PhilosophersStone : CardEffect
             }
 
             var copyOfPlayerList =  new List<Player>(context.Players);
-            copyOfPlayerList.RemoveAll(player => player.CurrentPlayerState == PlayerState.State.Dead);
+            copyOfPlayerList.RemoveAll(player => player.CurrentPlayerState != PlayerState.State.Dead);
+            if (copyOfPlayerList.Count == 0) return;
             var randomIndex = context.RNG.Next(copyOfPlayerList.Count);
             var profetyTheChosenOneComesAlive = copyOfPlayerList[randomIndex];
             profetyTheChosenOneComesAlive.CurrentPlayerState = PlayerState.State.IsWaiting;
             profetyTheChosenOneComesAlive.Health = 12;
+            GameManager.Instance.Rpc(nameof(GameManager.SyncPlayerData), profetyTheChosenOneComesAlive.GetMultiplayerAuthority(), profetyTheChosenOneComesAlive.PlayerName, (int)profetyTheChosenOneComesAlive.CurrentPlayerState, profetyTheChosenOneComesAlive.Health);
         }
     }
 

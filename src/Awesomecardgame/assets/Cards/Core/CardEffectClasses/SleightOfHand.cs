@@ -10,6 +10,7 @@ public partial class SleightOfHand : CardEffect
 	{
 		CardData ownCard = context.SourceCard;
 		int indexOfOwn = context.GetOwnSequenceIndex(ownCard);
+		if (indexOfOwn == 0) return;
 
 		int randomIndexBeforeOwn = context.RNG.Next(0, indexOfOwn);
 

@@ -10,8 +10,9 @@ public partial class TwinGrace : CardEffect
 
 	public override void Apply(EffectContext context)
 	{
-		Player randomPlayerA = context.Players[context.RNG.Next(context.Players.Count)];
-		Player randomPlayerB = context.Players[context.RNG.Next(context.Players.Count-1)];
+		int indexA = context.RNG.Next(context.Players.Count);
+		Player randomPlayerA = context.Players[indexA];
+		Player randomPlayerB = context.Players[(indexA + 1 + context.RNG.Next(context.Players.Count-1)) % context.Players.Count];
 		randomPlayerA.Heal(HealingAmount);
 		randomPlayerA.Rpc("Heal", HealingAmount);
 		randomPlayerB.Heal(HealingAmount);

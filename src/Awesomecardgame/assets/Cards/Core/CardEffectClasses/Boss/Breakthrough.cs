@@ -24,10 +24,9 @@ public partial class Breakthrough : CardEffect {
     if (sourceCardSeqIndex != context.SequenceCards.Count - 1) {
       int newIndex = context.RNG.Next(sourceCardSeqIndex, context.SequenceCards.Count);
       var cardToMove = context.SequenceCards[sourceCardSeqIndex];
-      context.SequenceCards.Remove(cardToMove);
-      context.SequenceCards.Insert(newIndex, cardToMove);
-      context.SetCardIntoSequence(newIndex, cardToMove.ToDictionary(), isInGraveyard: false, isInDeck: false);
-      context.RemoveCardFromSequence(context.GetOwnSequenceIndex(sourceCard), cardToMove, false);
+      context.SequenceCards.Insert(newIndex + 1, cardToMove);
+      context.SetCardIntoSequence(newIndex + 1, cardToMove.ToDictionary(), isInGraveyard: false, isInDeck: false);
+      context.RemoveCardFromSequence(sourceCardSeqIndex, cardToMove, false);
     }
   }
 

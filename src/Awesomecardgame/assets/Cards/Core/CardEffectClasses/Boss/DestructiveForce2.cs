@@ -25,7 +25,7 @@ namespace Awesomecardgame.assets.Cards.Core.CardEffectClasses.Boss
 
             foreach(CardData c in cardsToDelete) {
                 c.Effects[0].Destroy(context);
-                context.SequenceCards.Remove(c);
+                context.RemoveCardFromSequence(context.GetOwnSequenceIndex(c), c, true);
             }
 
         }

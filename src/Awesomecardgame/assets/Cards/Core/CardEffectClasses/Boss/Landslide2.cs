@@ -22,9 +22,10 @@ public partial class Landslide2 : CardEffect
         } else
         {
             CardData cardMoveBack = context.SequenceCards[context.RNG.Next(context.GetOwnSequenceIndex(target) + 1, context.SequenceCards.Count)];
-            context.SequenceCards.Remove(cardMoveBack);
-            context.SequenceCards.Insert(context.RNG.Next(0, context.GetOwnSequenceIndex(target)), cardMoveBack);
-            context.SetCardIntoSequence(context.GetOwnSequenceIndex(target)+1, cardMoveBack.ToDictionary(), false, false);
+            context.RemoveCardFromSequence(context.GetOwnSequenceIndex(cardMoveBack), cardMoveBack, false);
+            int newIndex = context.RNG.Next(0, context.GetOwnSequenceIndex(target));
+            context.SequenceCards.Insert(newIndex, cardMoveBack);
+            context.SetCardIntoSequence(newIndex, cardMoveBack.ToDictionary(), false, false);
             player1.Damage(DamageAmount);
             player2.Damage(DamageAmount);
         }

@@ -16,6 +16,7 @@ public partial class TailWhip : CardEffect
     public override void Apply(EffectContext context)
     {
         Player randomplayer = context.Players[context.RNG.Next(0, context.Players.Count)];
+        randomplayer.Damage(DamageAmount);
         List<CardData> cardsToDestroy = [];
         foreach (var card in context.SequenceCards)
         {

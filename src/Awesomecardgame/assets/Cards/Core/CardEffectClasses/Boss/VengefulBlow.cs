@@ -9,7 +9,7 @@ public partial class VengefulBlow : CardEffect
     public override void Apply(EffectContext context) 
     {
         foreach(var player in context.Players) {
-            player.Damage(context.GetOwnSequenceIndex(context.SourceCard));
+            player.Damage(context.GetOwnSequenceIndex(context.SourceCard) + DamageAmount);
         }
     }
 
