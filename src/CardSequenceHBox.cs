@@ -88,6 +88,7 @@ public partial class CardSequenceHBox : HBoxContainer
 				{
 					// Boss cards are removed from the sequence without going to the graveyard
 					RemoveChild(graveyardCard);
+					graveyardCard.QueueFree();
 					continue;
 				}
 				graveyardCard.Name = graveyardCard.CardData.CardName;

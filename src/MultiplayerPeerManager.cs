@@ -13,7 +13,8 @@ public partial class MultiplayerPeerManager : Node
     private ENetMultiplayerPeer _peer = new ();
     private Dictionary<long, Dictionary<string, object>> _players = [];
     private int _sceneLoadedCount = 0;
-    private List<string> _availableNames = ["Falcon", "Nova", "Echo", "Blaze", "Rogue", "Shadow"];
+    private static readonly string[] PlayerNames = ["Falcon", "Nova", "Echo", "Blaze", "Rogue", "Shadow"];
+    private List<string> _availableNames = [.. PlayerNames];
 
     public bool IsHost()
     {
@@ -109,6 +110,7 @@ public partial class MultiplayerPeerManager : Node
         // Spieler aus der Liste entfernen
         if (_players.ContainsKey(id))
         {
+            _availableNames.Add((string)_players[id]["name"]);
             _players.Remove(id);
         }
 
@@ -290,6 +292,7 @@ public partial class MultiplayerPeerManager : Node
 
         // 🔹 Reset aller Variablen
         _sceneLoadedCount = 0;
+        _availableNames = [.. PlayerNames];
 
         GD.Print("Lobby geschlossen und vollständig zurückgesetzt.");
         EmitSignal(SignalName.LobbyClosed); // Lobby-Signal senden
@@ -316,6 +319,7 @@ public partial class MultiplayerPeerManager : Node
         // Entferne den Spieler aus der Lobby
         if (_players.ContainsKey(id))
         {
+            _availableNames.Add((string)_players[id]["name"]);
             _players.Remove(id);
 
             EmitSignal(SignalName.PlayerUpdated, id);

@@ -418,7 +418,7 @@ public partial class TurnManager : Node
     
    
     // method for client to call
-    [Rpc(MultiplayerApi.RpcMode.Authority)]
+    [Rpc(MultiplayerApi.RpcMode.AnyPeer)]
     public void RequestNextState()
     {
 	    // Runs NextGameStateInternal on the peer that receives the call.
@@ -459,6 +459,7 @@ public partial class TurnManager : Node
 	    GD.Print(_currentState);
         // Switch to the next state
         _currentState = GetNextState(_currentState);
+        var state = _currentState;
         // Handlers that finish synchronously advance again from inside the await below, so later
         // phases emit PhaseStarted and set the label before this call emits its own signal.
         GD.Print(_currentState);
@@ -469,7 +470,7 @@ public partial class TurnManager : Node
             await _stateHandlers[_currentState]();
 
         // Notify listeners of the state change
-        EmitSignal(nameof(PhaseStarted), (int)_currentState);
+        EmitSignal(nameof(PhaseStarted), (int)state);
         
 
     }

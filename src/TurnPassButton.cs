@@ -25,7 +25,7 @@ public partial class TurnPassButton : Button
 		}
 
 		GD.Print("[TurnPassButton] Player pressing advance phase button.");
-		turnManager.RequestNextState(); // ✅ Only request, do not force phase transition
+		turnManager.NextState(); // ✅ Only request, do not force phase transition
 	}
 
 	public void SetInteractable(bool active)

@@ -22,9 +22,13 @@ public class GameTests
 		using var game = Game.Solo();
 		var label = game.Get<Label>("/root/Game/TurnManager/GameStateLabel");
 		var pass = game.Get<TurnPassButton>("/root/Game/TurnPassButton");
+		var phases = new List<GameState.GameStates>();
+		TurnManager.Instance.PhaseStarted += state => phases.Add((GameState.GameStates)state);
 
 		game.Run("press TurnPassButton");
 		Assert.Equal("Player Draft", label.Text);
+		// Each finished phase is announced once, the phases it ran into first.
+		Assert.Equal(new[] { GameState.GameStates.BossCardReveal, GameState.GameStates.TurnStart }, phases);
 		Assert.True(pass.Disabled);
 		game.Run("drag CardsContainer#0 CardSequenceHBox");
 		game.Until(() => Children(Cards(game).CardsContainer).Length == 3);

@@ -26,8 +26,9 @@ public class NetworkGameTests
 		Assert.Contains("PlayerNameLabel \"Nova\" font_color=(1, 1, 0, 1)", clientTree);
 
 		// The client's SpawnPlayer sends each player's data to the host too: it must land before the turn starts.
+		// The client's pass button asks the server to start the turn.
 		Thread.Sleep(300);
-		host.Type("press TurnPassButton");
+		client.Type("press TurnPassButton");
 		clientTree = client.TreeWith("GameStateLabel \"Player Draft\"");
 		Assert.Contains("BossCardZone\n        Boss_", clientTree);
 		Assert.Contains("currentTurnLabel \"Falcon's Turn\"", clientTree);
