@@ -39,7 +39,7 @@ public partial class CardSequenceHBox : HBoxContainer
 			.GetChildren().OfType<CardHandler>().ToList().IndexOf(card);
 		card.GetParent()?.RemoveChild(card);
 
-		int toSequenceIndex1 = GetChildren().OfType<Control>()
+		int insertIndex = GetChildren().OfType<Control>()
 				.Select(child => child.Position.X + child.Size.X / 2)
 				.TakeWhile(centerX => position.X >= centerX)
 				.Count();		
@@ -47,9 +47,9 @@ public partial class CardSequenceHBox : HBoxContainer
 
 
         AddChild(card);
-        MoveChild(card, toSequenceIndex1);
+        MoveChild(card, insertIndex);
         card.Position = Vector2.Zero;
-        _playerCardManager.Rpc("RequestMoveCard", fromHandIndex, toSequenceIndex, toSequenceIndex1);
+        _playerCardManager.Rpc("RequestMoveCard", fromHandIndex, toSequenceIndex, insertIndex);
         _playerCardManager.Rpc("ShowAllCards");
 
         // Get all card data from the sequence

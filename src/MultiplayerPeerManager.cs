@@ -85,8 +85,8 @@ public partial class MultiplayerPeerManager : Node
 
         foreach (var existingPeer in _players.Keys)
         {
-            Dictionary<string, object> tempPlayer = _players[existingPeer];
-            RpcId(id, nameof(ReceivePlayer), existingPeer, (bool)tempPlayer["owner"], (bool)tempPlayer["ready"], (string)tempPlayer["name"]);
+            Dictionary<string, object> existingPlayer = _players[existingPeer];
+            RpcId(id, nameof(ReceivePlayer), existingPeer, (bool)existingPlayer["owner"], (bool)existingPlayer["ready"], (string)existingPlayer["name"]);
         }
         AddPlayer(id);
 

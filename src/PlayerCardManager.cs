@@ -375,11 +375,11 @@ public partial class PlayerCardManager : Node
                 // NOTE: The apply function executes one card, with all its effects
                 effect.Apply(context);
 
-                foreach (var cardX in CardsContainer.GetChildren(false).OfType<CardHandler>())
+                foreach (var handCard in CardsContainer.GetChildren(false).OfType<CardHandler>())
                 {
-                    if (cardX != null && !cardX.IsQueuedForDeletion())
+                    if (handCard != null && !handCard.IsQueuedForDeletion())
                     {
-                        GD.Print("Card in container: " + cardX.CardData.CardName);
+                        GD.Print("Card in container: " + handCard.CardData.CardName);
                     }
                 }
 
@@ -488,7 +488,7 @@ public partial class PlayerCardManager : Node
 
     // sent to graveyard just after the played card is in the card sequence
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true)]
-    public void SendPlayedCardToGraveyardetwork(NodePath playedCardPath)
+    public void SendPlayedCardToGraveyardNetwork(NodePath playedCardPath)
     {
         var playedCard = GetNode<CardHandler>(playedCardPath);
 

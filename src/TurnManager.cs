@@ -330,7 +330,7 @@ public partial class TurnManager : Node
         if (child is CardHandler cardHandler)
         {
 	        cardHandler.GlobalPosition = _graveyard.GlobalPosition;
-	        _playerCardManager.SendPlayedCardToGraveyardetwork(cardHandler.GetPath());
+	        _playerCardManager.SendPlayedCardToGraveyardNetwork(cardHandler.GetPath());
 	        _playerCardManager.Rpc("SendCardsToGraveyardExceptNetwork", cardHandler.GetPath());
 	        GD.Print(cardHandler.GlobalPosition);
 	        GD.Print(_graveyard.GlobalPosition);

@@ -31,10 +31,10 @@ public partial class PhilosophersStone : CardEffect
             copyOfPlayerList.RemoveAll(player => player.CurrentPlayerState != PlayerState.State.Dead);
             if (copyOfPlayerList.Count == 0) return;
             var randomIndex = context.RNG.Next(copyOfPlayerList.Count);
-            var profetyTheChosenOneComesAlive = copyOfPlayerList[randomIndex];
-            profetyTheChosenOneComesAlive.CurrentPlayerState = PlayerState.State.IsWaiting;
-            profetyTheChosenOneComesAlive.Health = 12;
-            GameManager.Instance.Rpc(nameof(GameManager.SyncPlayerData), profetyTheChosenOneComesAlive.GetMultiplayerAuthority(), profetyTheChosenOneComesAlive.PlayerName, (int)profetyTheChosenOneComesAlive.CurrentPlayerState, profetyTheChosenOneComesAlive.Health);
+            var revivedPlayer = copyOfPlayerList[randomIndex];
+            revivedPlayer.CurrentPlayerState = PlayerState.State.IsWaiting;
+            revivedPlayer.Health = 12;
+            GameManager.Instance.Rpc(nameof(GameManager.SyncPlayerData), revivedPlayer.GetMultiplayerAuthority(), revivedPlayer.PlayerName, (int)revivedPlayer.CurrentPlayerState, revivedPlayer.Health);
         }
     }
 

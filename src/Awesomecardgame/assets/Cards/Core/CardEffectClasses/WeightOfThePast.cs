@@ -9,9 +9,9 @@ public partial class WeightOfThePast : CardEffect {
   public int DamageAmount;
 
   public override void Apply(EffectContext context) {
-    int Seqind = context.GetOwnSequenceIndex(context.SourceCard);
-    int ind = (Seqind >= 4) ? 4 : Seqind;
-    context.BossData.TakeDamage(ind * 2 + DamageAmount);
+    int sequenceIndex = context.GetOwnSequenceIndex(context.SourceCard);
+    int cardsBefore = (sequenceIndex >= 4) ? 4 : sequenceIndex;
+    context.BossData.TakeDamage(cardsBefore * 2 + DamageAmount);
   }
 
   public override void Modify(EffectModifyOperator effectModifyOperator, EffectModifyType type, int value) {

@@ -11,10 +11,10 @@ public partial class AfterYou : CardEffect {
 
   public override void Apply(EffectContext context) {
     GD.Print("Applying After You effect");
-    var targetBoss = context.Players[context.RNG.Next(0, context.Players.Count)];
-    GD.Print("[AFTER YOU] Random player selected: " + targetBoss.Name + ", current health: " + targetBoss.Health);
-    targetBoss.Damage(DamageAmount);
-    GD.Print("[AFTER YOU] Damage applied: " + DamageAmount + ", new health: " + targetBoss.Health);
+    var targetPlayer = context.Players[context.RNG.Next(0, context.Players.Count)];
+    GD.Print("[AFTER YOU] Random player selected: " + targetPlayer.Name + ", current health: " + targetPlayer.Health);
+    targetPlayer.Damage(DamageAmount);
+    GD.Print("[AFTER YOU] Damage applied: " + DamageAmount + ", new health: " + targetPlayer.Health);
   }
 
   public override void Modify(EffectModifyOperator effectModifyOperator, EffectModifyType type, int value) {

@@ -12,10 +12,10 @@ public partial class Breakthrough : CardEffect {
   private int DamageAmount = 3;
 
   public override void Apply(EffectContext context) {
-    var targetBoss = context.Players[context.RNG.Next(0, context.Players.Count)];
+    var targetPlayer = context.Players[context.RNG.Next(0, context.Players.Count)];
 
-    GD.Print($"Applying Breakthrough effect: {context.SourceCard.CardName} deals {DamageAmount} damage to {targetBoss.Name}");
-    targetBoss.Damage(DamageAmount);
+    GD.Print($"Applying Breakthrough effect: {context.SourceCard.CardName} deals {DamageAmount} damage to {targetPlayer.Name}");
+    targetPlayer.Damage(DamageAmount);
 
     var sourceCard = context.SourceCard;
 

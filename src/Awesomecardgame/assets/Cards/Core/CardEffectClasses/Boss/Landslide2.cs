@@ -12,18 +12,18 @@ public partial class Landslide2 : CardEffect
 
     public override void Apply(EffectContext context)
     {
-        CardData target = context.SourceCard;
+        CardData sourceCard = context.SourceCard;
 
         Player player1  = context.Players[context.RNG.Next(0, context.Players.Count)];
         Player player2  = context.Players[context.RNG.Next(0, context.Players.Count)];
-        if (context.GetOwnSequenceIndex(target) == context.SequenceCards.Count - 1)
+        if (context.GetOwnSequenceIndex(sourceCard) == context.SequenceCards.Count - 1)
         {
                 
         } else
         {
-            CardData cardMoveBack = context.SequenceCards[context.RNG.Next(context.GetOwnSequenceIndex(target) + 1, context.SequenceCards.Count)];
+            CardData cardMoveBack = context.SequenceCards[context.RNG.Next(context.GetOwnSequenceIndex(sourceCard) + 1, context.SequenceCards.Count)];
             context.RemoveCardFromSequence(context.GetOwnSequenceIndex(cardMoveBack), cardMoveBack, false);
-            int newIndex = context.RNG.Next(0, context.GetOwnSequenceIndex(target));
+            int newIndex = context.RNG.Next(0, context.GetOwnSequenceIndex(sourceCard));
             context.SequenceCards.Insert(newIndex, cardMoveBack);
             context.SetCardIntoSequence(newIndex, cardMoveBack.ToDictionary(), false, false);
             player1.Damage(DamageAmount);

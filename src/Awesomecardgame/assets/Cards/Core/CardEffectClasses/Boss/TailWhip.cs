@@ -15,12 +15,12 @@ public partial class TailWhip : CardEffect
 
     public override void Apply(EffectContext context)
     {
-        Player randomplayer = context.Players[context.RNG.Next(0, context.Players.Count)];
-        randomplayer.Damage(DamageAmount);
+        Player randomPlayer = context.Players[context.RNG.Next(0, context.Players.Count)];
+        randomPlayer.Damage(DamageAmount);
         List<CardData> cardsToDestroy = [];
         foreach (var card in context.SequenceCards)
         {
-            if (card.Player == randomplayer)
+            if (card.Player == randomPlayer)
             {
                 cardsToDestroy.Add(card);
             }

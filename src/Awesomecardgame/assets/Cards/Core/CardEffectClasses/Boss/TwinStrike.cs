@@ -16,12 +16,12 @@ public partial class TwinStrike : CardEffect
 
     public override void Apply(EffectContext context)
     {
-        List<int> indicies = [.. Enumerable.Range(0, context.Players.Count).ToArray()];
+        List<int> indices = [.. Enumerable.Range(0, context.Players.Count).ToArray()];
         for (int i = 0; i < 1; i++)
         {
-            int randomIndex = context.RNG.Next(0, indicies.Count);
-            Player player = context.Players[indicies[randomIndex]];
-            indicies.Remove(randomIndex);
+            int randomIndex = context.RNG.Next(0, indices.Count);
+            Player player = context.Players[indices[randomIndex]];
+            indices.Remove(randomIndex);
             player.Damage(DamageAmount);
         }
         
