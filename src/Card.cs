@@ -46,7 +46,7 @@ public partial class Card : Resource
             Direction = (ArrowDirection)(int)dict["Direction"],
             Effects = dict.ContainsKey("EffectScriptPath") ? (Array<CardEffect>)dict["EffectScriptPath"] : new Array<CardEffect>(),
             Keywords = dict.ContainsKey("Keywords") ? (Array<string>)dict["Keywords"] : new Array<string>(),
-            InnerCardImage = dict.ContainsKey("Artwork") ? (Texture2D)dict["Artwork"].As<Texture2D>() : null,
+            InnerCardImage = dict.ContainsKey("Artwork") ? dict["Artwork"].As<Texture2D>() : null,
         };
     }
 

@@ -49,7 +49,7 @@ public partial class CardHandler : Control
         if (_waitingToDrag && @event is InputEventMouseMotion mm)
         {
             // Accumulate movement distance
-            _mouseHoldTimer += (float)mm.Relative.Length();
+            _mouseHoldTimer += mm.Relative.Length();
 
             // Start drag if we’ve moved far enough
 			if (!_dragStartedThisPress && _mouseHoldTimer >= HoldThreshold)
@@ -64,9 +64,8 @@ public partial class CardHandler : Control
 		_dragStartedThisPress = true;
 		_waitingToDrag = false;
 		_dragStartPosition = Position;
-		NodePath CardPath = GetPath();
 
-		_playerCardManager.HideOtherCards(CardPath);
+		_playerCardManager.HideOtherCards(GetPath());
 		Rpc(nameof(StartDraggingNetwork));
 
 		var dragData = new Godot.Collections.Dictionary
@@ -98,7 +97,7 @@ public partial class CardHandler : Control
 	
 	public void InitializeCard(CardData CardDataResource)
 	{
-		CardTexture.Texture	= GetCardTexture(CardDataResource.CardElement, CardDataResource.CardType);;
+		CardTexture.Texture	= GetCardTexture(CardDataResource.CardElement, CardDataResource.CardType);
 		InnerCardTexture.Texture = CardDataResource.InnerCardImage;
 		CardName.Text = CardDataResource.CardName;
 		CardDescription.Text = CardDataResource.CardEffectDescription ;

@@ -77,9 +77,7 @@ public partial class CardManager : Node2D
 		{
 			if (colliderVariant.Obj is Node2D collider)
 			{
-				// Explicitly cast 'collider.GetParent()' to Node2D
-				var parentNode = collider.GetParent() as Node2D;
-				return parentNode;
+				return collider.GetParent() as Node2D;
 			}
 		}
 		return null;

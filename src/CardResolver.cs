@@ -15,7 +15,6 @@ public partial class CardResolver : Node
 	private GameManager _gameManager;
 	private PlayerCardManager _playerCardManager;
 	private Boss _boss;
-	private PlayerCardManager test;
 
 	public override void _Ready()
 	{

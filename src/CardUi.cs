@@ -32,7 +32,7 @@ public partial class CardUi : Panel
 
         if (_waitingToDrag && @event is InputEventMouseMotion mouseMotion)
         {
-            _mouseHoldTimer += (float)mouseMotion.Relative.Length();
+            _mouseHoldTimer += mouseMotion.Relative.Length();
 
             if (!_dragStartedThisPress && _mouseHoldTimer >= HoldThreshold)
             {

@@ -115,7 +115,7 @@ public partial class PlayerCardManager : Node
     private void DisplayRandomCards()
     {
         // Clear the CardsContainer before instantiating random cards
-        CardsContainer.GetChildren().OfType<Node>().ToList().ForEach(n => n.QueueFree());
+        CardsContainer.GetChildren().ToList().ForEach(n => n.QueueFree());
         for (var i = 0; i < RandomCards.Length; i++)
         {
             var cardInstance = CardTemplate.Instantiate() as CardHandler;

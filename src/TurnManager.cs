@@ -360,7 +360,7 @@ public partial class TurnManager : Node
     /// <summary>
     /// Clients do nothing here; they follow the server's advance.
     /// </summary>
-    private async Task<Task> HandleResolveSequence()
+    private async Task HandleResolveSequence()
 	{
 		GD.Print("HandleCleanup called");
 		// Any resolution effects here
@@ -372,8 +372,6 @@ public partial class TurnManager : Node
 			NextGameStateInternal();
 			MoveCardsToGraveyard();
 		}
-
-		return Task.CompletedTask;
 	}
     
     

@@ -23,7 +23,7 @@ public partial class CowardSlash : CardEffect
         if (left != null && right != null && left.CardType != CardType.BOSS && right.CardType != CardType.BOSS)
         {
             GD.Print("Applying Coward Slash damage to boss");
-            context.BossData.TakeDamage((DamageAmount));
+            context.BossData.TakeDamage(DamageAmount);
             return;
         }
 
