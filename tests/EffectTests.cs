@@ -1,4 +1,4 @@
-// Jobs 14 and 15: each card effect, resolved on a sequence made for it in a game hosted alone
+// Each card effect, resolved on a sequence made for it in a game hosted alone
 // (the boss at 100, the one player at 30, the pools empty). Every card adds one of its element to
 // the pools as it resolves.
 using Godot;

@@ -1,4 +1,4 @@
-// Jobs 9-13 and 16-20 on one program: a game hosted alone.
+// A game hosted alone, on one program.
 using Godot;
 
 public class GameTests

@@ -1,4 +1,4 @@
-// Jobs 5-8: hosting, joining, readying up and leaving, between programs on this machine.
+// Hosting, joining, readying up and leaving, between programs on this machine.
 public class LobbyTests
 {
 	private static Program Host()

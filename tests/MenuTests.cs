@@ -1,4 +1,4 @@
-// Jobs 1-4: the start, the main menu, the options and the sounds.
+// The start, the main menu, the options and the sounds.
 using System.Text.Json;
 using Godot;
 

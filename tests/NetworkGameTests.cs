@@ -1,4 +1,4 @@
-// Jobs 7, 9, 11-13, 19 and 20 between two programs: every peer sees the same game.
+// A game between two programs: every peer sees the same game.
 using System.Text.RegularExpressions;
 
 public class NetworkGameTests

@@ -1,4 +1,4 @@
-// Jobs 21-27: scripts that no scene of the game holds. Where a script is a node, the test (or a
+// Scripts that no scene of the game holds. Where a script is a node, the test (or a
 // typed add) builds the few nodes Godot's editor would.
 using Godot;
 
